@@ -34,9 +34,9 @@ namespace BanditLevi
         {
             Instance = this;
 
-            using (var dalvotobanditlevi = Assembly.GetExecutingAssembly().GetManifestResourceStream("BanditLevi.dalvotobanditlevi"))
+            using (var assetStream = Assembly.GetExecutingAssembly().GetManifestResourceStream("BanditLevi.dalvotobanditlevi"))
             {
-                assetBundle = AssetBundle.LoadFromStream(dalvotobanditlevi);
+                assetBundle = AssetBundle.LoadFromStream(assetStream);
             }
 
             BodyCatalog.availability.CallWhenAvailable(BodyCatalogInit);
